@@ -1,5 +1,4 @@
 using System.Collections;
-using DigitalRuby.PyroParticles;
 using UnityEngine;
 
 /// <summary>

@@ -1,0 +1,10 @@
+/// <summary>
+/// Why points were scored: Damage is a plain hit.
+/// </summary>
+public enum ScoreType
+{
+	Damage,
+	Air,
+	Flip,
+	BoneBreak
+}
