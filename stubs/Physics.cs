@@ -151,6 +151,7 @@ namespace UnityEngine
 		/// <summary>One physics step of the given length.</summary>
 		public static void Simulate(float step)
 		{
+			var scenery = Colliders().FindAll(collider => collider.attachedRigidbody == null);
 			foreach (var gameObject in GameObject.All.ToArray())
 			{
 				var body = gameObject.GetComponent<Rigidbody>();
@@ -163,9 +164,9 @@ namespace UnityEngine
 				body.velocity = body.velocity + gravity * step;
 				var next = body.transform.position + body.velocity * step;
 				var touching = new List<Collider>();
-				foreach (var collider in Colliders())
+				foreach (var collider in scenery)
 				{
-					if (own != null && collider.attachedRigidbody == null && own.Overlaps(collider, next))
+					if (own != null && own.Overlaps(collider, next))
 					{
 						touching.Add(collider);
 					}
