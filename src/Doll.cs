@@ -693,10 +693,13 @@ public class Doll : MonoBehaviour
 		}
 
 		// Any hit while simulating wakes the doll, even below the break threshold.
-		_sleep = false;
-		if (MoveStart != null)
+		if (_sleep)
 		{
-			MoveStart();
+			_sleep = false;
+			if (MoveStart != null)
+			{
+				MoveStart();
+			}
 		}
 	}
 

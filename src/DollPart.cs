@@ -153,7 +153,10 @@ public class DollPart : GroundDedector
 		Go.killAllTweensWithTarget(_spriteRenderer);
 		Go.killAllTweensWithTarget(_bone);
 		_spriteRenderer.color = _color;
-		_bone.gameObject.SetActive(false);
+		if (_bone != null)
+		{
+			_bone.gameObject.SetActive(false);
+		}
 	}
 
 	protected override void OnCollisionEnter(Collision collision)

@@ -298,6 +298,7 @@ public class DollTests
 		var doll = Build();
 		doll.StartSimulate(0);
 		Hit("head", 100);
+		typeof(DollPart).GetField("_bone", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(_scene.Parts["armLL"], null);
 		doll.ClearPartsColor();
 		Scene.Run(() => Time.time > 0.1f);
 		Assert.Equal(Color.white, Tint("head"));
