@@ -707,11 +707,11 @@ public class Doll : MonoBehaviour
 	/// Recurses only through children that have a DollPart, so parts under a non-part child are not
 	/// found.
 	/// </summary>
-	private void FindParts(Transform trnsfrm)
+	private void FindParts(Transform parent)
 	{
-		for (var i = 0; i < trnsfrm.childCount; i++)
+		for (var i = 0; i < parent.childCount; i++)
 		{
-			var dollPart = trnsfrm.GetChild(i).GetComponent<DollPart>();
+			var dollPart = parent.GetChild(i).GetComponent<DollPart>();
 			if (dollPart == null)
 			{
 				continue;
