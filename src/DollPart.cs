@@ -248,7 +248,7 @@ public class DollPart : GroundDedector
 
 	#endregion
 
-	#region Sping
+	#region Spring
 
 	public void SetSpring(float springForce, float damper = 0)
 	{
