@@ -352,7 +352,7 @@ public class Doll : MonoBehaviour
 
 			if (Game.Instanse != null)
 			{
-				Game.Instanse.ScorePanel.AddScore((int)(AirScore * (1 + _airCount)), ScoreType.Air, scoreText);
+				Game.Instanse.ScorePanel.AddScore(AirScore * (1 + _airCount), ScoreType.Air, scoreText);
 			}
 			_airCount++;
 		}
@@ -382,7 +382,7 @@ public class Doll : MonoBehaviour
 
 			if (Game.Instanse != null)
 			{
-				Game.Instanse.ScorePanel.AddScore((int)(FlipScore * (1 + TotalFlipCount)), ScoreType.Flip, scoreText);
+				Game.Instanse.ScorePanel.AddScore(FlipScore * (1 + TotalFlipCount), ScoreType.Flip, scoreText);
 			}
 			TotalFlipCount++;
 

@@ -215,7 +215,7 @@ public class DollPart : GroundDedector
 			{
 				// Example: damage 200 with multiplier 1 gives 200*2/10000 = 0.04 of blood per
 				// contact.
-				var amount = damage * (1 + _damageMultiplier*1)/ 10000f;
+				var amount = damage * (1 + _damageMultiplier)/ 10000f;
 				desc += amount;
 				for (var i = 0; i < collision.contacts.Length; i++)
 				{
